@@ -416,10 +416,10 @@ namespace Launcher
             }
 
             // Console output and errors go to timestamped files under "Logs" relative to the
-            // current directory. Colons are replaced because the time string is part of a file
-            // name.
-            Console.SetOut(new Writer(logFileDir.FullName + Path.DirectorySeparatorChar + "logConsoleOut " + DateTime.Now.ToString().Replace(':', '_') + ".txt", true, Console.Out));
-            Console.SetError(new Writer(logFileDir.FullName + Path.DirectorySeparatorChar + "logConsoleError " + DateTime.Now.ToString().Replace(':', '_') + ".txt", true, Console.Error));
+            // current directory. Colons and slashes are replaced because the time string is part
+            // of a file name.
+            Console.SetOut(new Writer(logFileDir.FullName + Path.DirectorySeparatorChar + "logConsoleOut " + DateTime.Now.ToString().Replace(':', '_').Replace('/', '_') + ".txt", true, Console.Out));
+            Console.SetError(new Writer(logFileDir.FullName + Path.DirectorySeparatorChar + "logConsoleError " + DateTime.Now.ToString().Replace(':', '_').Replace('/', '_') + ".txt", true, Console.Error));
 
             // The IKVM assemblies are loaded from "libs" before any Java types are used, including
             // the splash handler created in the constructor below.

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Launcher;
+using Launcher.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Core.Launcher.Tests
+{
+    /**
+     * Runs the launcher in this process as a user would: answers its dialog with settings and
+     * OK, and closes the message boxes it shows. The launcher keeps its parameters, lock file
+     * and log file in statics, so every start here shares one folder and one workspace.
+     */
+    public static class Harness
+    {
+        public static readonly String Root = Path.GetDirectoryName(typeof(global::Launcher.Launcher).Assembly.Location);
+        public static readonly String RootUri = new Uri(Root + Path.DirectorySeparatorChar).AbsoluteUri;
+        public static readonly String Folder = Path.Combine(Path.GetTempPath(), "launcher tests " + Guid.NewGuid().ToString("N"));
+        public static readonly String Workspace = Path.Combine(Folder, "Workspace");
+
+        static Harness()
+        {
+            Directory.CreateDirectory(Path.Combine(Folder, "libs"));
+            foreach ( String library in Directory.GetFiles(Path.Combine(Root, "libs")))
+            {
+                File.Copy(library, Path.Combine(Folder, "libs", Path.GetFileName(library)));
+            }
+        }
+
+        /** Launcher.Main, answered OK with the given settings; returns the captions of the message boxes it showed. */
+        public static List<String> Main(Action<StartupParams> settings)
+        {
+            return Answering(settings, () => global::Launcher.Launcher.Main());
+        }
+
+        /** A new Launcher, answered OK with the given settings, then one Run; returns what the boot loader returned. */
+        public static Object Run(Action<StartupParams> settings)
+        {
+            Object result = null;
+            Answering(settings, () => result = new global::Launcher.Launcher().Run());
+            return result;
+        }
+
+        /** The arguments the boot loader got in its last call. */
+        public static String[] Arguments
+        {
+            get { return Core.Boot.BootLoader.Calls[Core.Boot.BootLoader.Calls.Count - 1].Arguments; }
+        }
+
+        public static frmSplash Splash
+        {
+            get
+            {
+                foreach ( Form form in Application.OpenForms)
+                {
+                    if ( form is frmSplash)
+                    {
+                        return (frmSplash) form;
+                    }
+                }
+                return null;
+            }
+        }
+
+        private static List<String> Answering(Action<StartupParams> settings, Action start)
+        {
+            foreach ( Form form in new List<Form>(Forms()))
+            {
+                form.Dispose();
+            }
+            typeof(global::Launcher.Launcher).GetField("parameters", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new StartupParams());
+            Core.Boot.BootLoader.Calls.Clear();
+            Environment.CurrentDirectory = Folder;
+
+            List<String> messages = new List<String>();
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += (sender, e) =>
+            {
+                foreach ( Form form in Forms())
+                {
+                    if ( form is frmLauncher && form.Visible)
+                    {
+                        StartupParams parameters = ((frmLauncher) form).Parameters;
+                        parameters.WorkspaceLocation = Workspace;
+                        settings(parameters);
+                        ((Button) form.AcceptButton).PerformClick();
+                    }
+                    else if ( !(form is frmSplash) && form.Visible)
+                    {
+                        messages.Add(form.Text);
+                        form.Close();
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                start();
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            return messages;
+        }
+
+        private static List<Form> Forms()
+        {
+            List<Form> forms = new List<Form>();
+            foreach ( Form form in Application.OpenForms)
+            {
+                forms.Add(form);
+            }
+            return forms;
+        }
+    }
+}
