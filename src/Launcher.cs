@@ -188,6 +188,8 @@ namespace Launcher
             splashForm.SetPicture(image);
             
             splashForm.StartSplash();
+
+            splashDown = false;
         }
 
         private Image GetImage(String path)
@@ -593,6 +595,8 @@ namespace Launcher
             logger.Debug("BasicRun - entry");
 
             Uri[] path = GetBootPath(bootLocation);
+
+            HandleSplash(path);
 
             Type aRealBootLoaderType = GetBootLoader(path);
 
