@@ -896,16 +896,7 @@ namespace Launcher
             {
                 if ( uri.IsFile)
                 {
-                    // The leading slash of a file URI path such as "/C:/x/Platform.cfg" is dropped
-                    // so FileStream gets a drive path. AbsolutePath keeps percent escapes, so a
-                    // path with spaces is passed still escaped.
-                    String path = uri.AbsolutePath;
-                    if ( path.StartsWith("/"))
-                    {
-                        path = path.Substring(1);
-                    }
-
-                    istream = new FileStream(path, FileMode.Open);
+                    istream = new FileStream(uri.LocalPath, FileMode.Open);
                 }
                 else
                 {

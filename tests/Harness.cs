@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -32,6 +33,23 @@ namespace Core.Launcher.Tests
             }
         }
 
+        /** Writes the lines to the file, making its folder. */
+        public static void WriteFile(String file, params String[] lines)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, lines);
+        }
+
+        /** Puts a blank Splash.bmp of the given width in the folder. */
+        public static void MakeSplash(String folder, int width)
+        {
+            Directory.CreateDirectory(folder);
+            using ( Bitmap bitmap = new Bitmap(width, 100))
+            {
+                bitmap.Save(Path.Combine(folder, "Splash.bmp"));
+            }
+        }
+
         /** Launcher.Main, answered OK with the given settings; returns the captions of the message boxes it showed. */
         public static List<String> Main(Action<StartupParams> settings)
         {
@@ -44,6 +62,14 @@ namespace Core.Launcher.Tests
             Object result = null;
             Answering(settings, () => result = new global::Launcher.Launcher().Run());
             return result;
+        }
+
+        /** Runs as Run does and returns the width of the splash shown, which must be down after the run. */
+        public static int SplashWidth(Action<StartupParams> settings)
+        {
+            Assert.Equal(0, Run(settings));
+            Assert.False(Splash.Visible);
+            return Splash.ClientSize.Width;
         }
 
         /** The arguments the boot loader got in its last call. */

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -11,22 +10,6 @@ namespace Core.Launcher.Tests
     {
         private static readonly String PluginFolder = Path.Combine(Harness.Root, "Plugins", "Core.Boot_1.0.0");
 
-        private static void MakeSplash(String folder, int width)
-        {
-            Directory.CreateDirectory(folder);
-            using ( Bitmap bitmap = new Bitmap(width, 100))
-            {
-                bitmap.Save(Path.Combine(folder, "Splash.bmp"));
-            }
-        }
-
-        private static int ShownWidth()
-        {
-            Assert.Equal(0, Harness.Run(parameters => { }));
-            Assert.False(Harness.Splash.Visible);
-            return Harness.Splash.ClientSize.Width;
-        }
-
         [Fact]
         public void TheSplashIsLookedUpByCultureThenInThePlugInFolderThenBuiltIn()
         {
@@ -34,13 +17,13 @@ namespace Core.Launcher.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-CH");
             try
             {
-                Assert.Equal(240, ShownWidth());
+                Assert.Equal(240, Harness.SplashWidth(parameters => { }));
 
-                MakeSplash(PluginFolder, 320);
-                Assert.Equal(320, ShownWidth());
+                Harness.MakeSplash(PluginFolder, 320);
+                Assert.Equal(320, Harness.SplashWidth(parameters => { }));
 
-                MakeSplash(Path.Combine(PluginFolder, "nl", "de"), 360);
-                Assert.Equal(360, ShownWidth());
+                Harness.MakeSplash(Path.Combine(PluginFolder, "nl", "de"), 360);
+                Assert.Equal(360, Harness.SplashWidth(parameters => { }));
             }
             finally
             {
