@@ -391,10 +391,10 @@ namespace Launcher
 
             DialogResult result = frmLauncher.ShowDialog();
 
-            // Cancel only posts an exit. Main still goes on to run the platform.
+            // Cancel ends the program with nothing launched.
             if ( result == DialogResult.Cancel)
             {
-                Application.Exit();
+                Environment.Exit(0);
             }
         }
 

@@ -1,5 +1,7 @@
 namespace Launcher {
     using System;
+    using System.IO;
+    using System.Reflection;
     using log4net;
 
     /// <summary>
@@ -28,15 +30,40 @@ namespace Launcher {
         private String[] devClassPath;
 
         /// <summary>
-        /// Does nothing: no file is written, so settings last only as long as this object.
+        /// Writes every setting as a "Name=value" line; the development class path is joined
+        /// with commas.
         /// </summary>
         public void SaveToFile(String filePath) {
+            using (StreamWriter writer = new StreamWriter(filePath)) {
+                foreach (PropertyInfo property in GetType().GetProperties()) {
+                    Object value = property.GetValue(this, null);
+                    if (value is String[])
+                        value = String.Join(",", (String[]) value);
+                    writer.WriteLine(property.Name + "=" + value);
+                }
+            }
         }
 
         /// <summary>
-        /// Does nothing: no values are read, and every setting keeps its current value.
+        /// Reads the settings written by SaveToFile through the property setters; an absent or
+        /// empty value leaves a setting as it is.
         /// </summary>
         public void LoadFromFile(String filePath) {
+            Java.Util.Properties properties = new Java.Util.Properties();
+            using (Stream input = new FileStream(filePath, FileMode.Open)) {
+                properties.Load(input);
+            }
+            foreach (PropertyInfo property in GetType().GetProperties()) {
+                String value = properties.GetProperty(property.Name);
+                if (value == null || value.Length == 0)
+                    continue;
+                if (property.PropertyType == typeof(bool))
+                    property.SetValue(this, bool.Parse(value), null);
+                else if (property.PropertyType == typeof(String[]))
+                    property.SetValue(this, value.Split(','), null);
+                else
+                    property.SetValue(this, value, null);
+            }
         }
 
         public String KeyRing {

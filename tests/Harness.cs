@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Launcher;
 using Launcher.Forms;
@@ -93,6 +95,23 @@ namespace Core.Launcher.Tests
             }
         }
 
+        /** Starts the built launcher from Folder as a user does and presses the key on its dialog; returns what it printed. */
+        public static String Start(String key)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(Root, "Core.Launcher.exe") + "\"");
+            start.WorkingDirectory = Folder;
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using ( Process launcher = Process.Start(start))
+            {
+                Task<String> output = launcher.StandardOutput.ReadToEndAsync();
+                Process.Start("xdotool", "search --sync --name \"Start the platform\" windowfocus --sync key " + key).WaitForExit(60000);
+                Assert.True(launcher.WaitForExit(60000));
+                Assert.Equal(0, launcher.ExitCode);
+                return output.Result;
+            }
+        }
+
         private static List<String> Answering(Action<StartupParams> settings, Action start)
         {
             foreach ( Form form in new List<Form>(Forms()))
@@ -102,6 +121,7 @@ namespace Core.Launcher.Tests
             typeof(global::Launcher.Launcher).GetField("parameters", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new StartupParams());
             Core.Boot.BootLoader.Calls.Clear();
             Environment.CurrentDirectory = Folder;
+            File.Delete("Launcher.cfg");
 
             List<String> messages = new List<String>();
             Timer timer = new Timer();

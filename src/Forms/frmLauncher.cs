@@ -1,11 +1,17 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 
 namespace Launcher.Forms
 {
-    /** The launch dialog: edits the startup parameters. */
+    /**
+     * The launch dialog: edits the startup parameters, which are kept in "Launcher.cfg" in the
+     * current folder between starts.
+     */
     public class frmLauncher : Form
     {
+        private const String SETTINGS_FILE = "Launcher.cfg";
+
         private PropertyGrid propertyGrid = new PropertyGrid();
         private StartupParams parameters;
 
@@ -19,6 +25,7 @@ namespace Launcher.Forms
             Button btnOK = new Button();
             btnOK.Text = "OK";
             btnOK.DialogResult = DialogResult.OK;
+            btnOK.Click += new EventHandler(btnOK_Click);
 
             Button btnCancel = new Button();
             btnCancel.Text = "Cancel";
@@ -49,6 +56,22 @@ namespace Launcher.Forms
                 parameters = value;
                 propertyGrid.SelectedObject = value;
             }
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            if ( File.Exists(SETTINGS_FILE))
+            {
+                parameters.LoadFromFile(SETTINGS_FILE);
+                propertyGrid.SelectedObject = parameters;
+            }
+
+            base.OnLoad(e);
+        }
+
+        private void btnOK_Click(object sender, EventArgs e)
+        {
+            parameters.SaveToFile(SETTINGS_FILE);
         }
     }
 }
