@@ -225,6 +225,9 @@ namespace Launcher
                     ComputeLockFileLocation();
                 }
 
+                // FileInfo keeps what it first saw of the file, so each look refreshes it.
+                lockFile.Refresh();
+
                 if ( lockFile.Exists)
                 {
                     try
@@ -235,6 +238,8 @@ namespace Launcher
                     {
                     }
                 }
+
+                lockFile.Refresh();
 
                 return lockFile.Exists;
             }
@@ -247,6 +252,8 @@ namespace Launcher
             {
                 ComputeLockFileLocation();
             }
+
+            lockFile.Refresh();
 
             if ( lockFile.Exists)
             {
@@ -467,6 +474,11 @@ namespace Launcher
             logger.Debug("RunEclipse - entry");
             Object result = null;
 
+            if ( AlreadyRunning)
+            {
+                return IS_RUNNING_EXIT_CODE;
+            }
+
             try
             {
                 result = launcher.Run();
@@ -478,6 +490,9 @@ namespace Launcher
                 launcher.TakeDownSplash();
 
                 logger.Fatal("Exception launching the Platform", e);
+
+                Log("Exception launching the Platform");
+                Log(e);
 
                 return STARTUP_PROBLEM_EXIT_CODE;
             }
@@ -1472,7 +1487,7 @@ namespace Launcher
 
                 try
                 {
-                    logStream.Write(DateTime.Now.ToString("MMM dd, yyyy HH:mm:ss.SS"));
+                    logStream.Write(DateTime.Now.ToString("MMM dd, yyyy HH:mm:ss.ff"));
                 }
                 catch
                 {
