@@ -82,17 +82,7 @@ namespace Core.Launcher.Tests
 
         public static frmSplash Splash
         {
-            get
-            {
-                foreach ( Form form in Application.OpenForms)
-                {
-                    if ( form is frmSplash)
-                    {
-                        return (frmSplash) form;
-                    }
-                }
-                return null;
-            }
+            get { return (frmSplash) Forms().Find(form => form is frmSplash); }
         }
 
         /** Starts the built launcher from Folder as a user does and presses the key on its dialog; returns what it printed. */
@@ -114,7 +104,7 @@ namespace Core.Launcher.Tests
 
         private static List<String> Answering(Action<StartupParams> settings, Action start)
         {
-            foreach ( Form form in new List<Form>(Forms()))
+            foreach ( Form form in Forms())
             {
                 form.Dispose();
             }
@@ -137,7 +127,7 @@ namespace Core.Launcher.Tests
                         settings(parameters);
                         ((Button) form.AcceptButton).PerformClick();
                     }
-                    else if ( !(form is frmSplash) && form.Visible)
+                    else if ( ! (form is frmSplash) && form.Visible)
                     {
                         messages.Add(form.Text);
                         form.Close();
