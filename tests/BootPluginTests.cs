@@ -8,19 +8,12 @@ namespace Core.Launcher.Tests
     {
         private static readonly String Plugins = Path.Combine(Harness.Root, "Plugins");
 
-        private static void MakePlugin(String name, int splashWidth)
-        {
-            String folder = Path.Combine(Plugins, name);
-            Harness.MakeSplash(folder, splashWidth);
-            File.Copy(Path.Combine(Plugins, "Core.Boot_1.0.0", "Core.Boot.dll"), Path.Combine(folder, "Core.Boot.dll"));
-        }
-
         [Fact]
         public void TheSearchTakesTheHighestVersionedBootPlugIn()
         {
-            MakePlugin("Core.Boot", 250);
-            MakePlugin("Core.Boot_1.9.0", 260);
-            MakePlugin("Core.Boot_1.10.0", 270);
+            Harness.MakeBootPlugIn(Path.Combine(Plugins, "Core.Boot"), 250);
+            Harness.MakeBootPlugIn(Path.Combine(Plugins, "Core.Boot_1.9.0"), 260);
+            Harness.MakeBootPlugIn(Path.Combine(Plugins, "Core.Boot_1.10.0"), 270);
             try
             {
                 Assert.Equal(270, Harness.SplashWidth(parameters => { }));

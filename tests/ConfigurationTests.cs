@@ -123,9 +123,7 @@ namespace Core.Launcher.Tests
         public void TheBootFolderOfTheConfigurationIsUsedWhereItHoldsCoreBoot()
         {
             String bootFolder = Path.Combine(Harness.Folder, "Other Install", "Plugins", "Core.Boot_2.0.0");
-            Directory.CreateDirectory(bootFolder);
-            File.Copy(Path.Combine(Harness.Root, "Plugins", "Core.Boot_1.0.0", "Core.Boot.dll"), Path.Combine(bootFolder, "Core.Boot.dll"));
-            Harness.MakeSplash(bootFolder, 280);
+            Harness.MakeBootPlugIn(bootFolder, 280);
             Harness.WriteFile(ConfigFile, "Bootstrap.Core.Boot=" + new Uri(bootFolder + Path.DirectorySeparatorChar).AbsoluteUri, "eof=eof");
             try
             {

@@ -52,6 +52,13 @@ namespace Core.Launcher.Tests
             }
         }
 
+        /** Makes a boot plug-in folder: a copy of the stand-in's Core.Boot.dll and a Splash.bmp of the given width. */
+        public static void MakeBootPlugIn(String folder, int splashWidth)
+        {
+            MakeSplash(folder, splashWidth);
+            File.Copy(Path.Combine(Root, "Plugins", "Core.Boot_1.0.0", "Core.Boot.dll"), Path.Combine(folder, "Core.Boot.dll"));
+        }
+
         /** Launcher.Main, answered OK with the given settings; returns the captions of the message boxes it showed. */
         public static List<String> Main(Action<StartupParams> settings)
         {
