@@ -102,8 +102,13 @@ namespace Core.Launcher.Tests
             using ( Process launcher = Process.Start(start))
             {
                 Task<String> output = launcher.StandardOutput.ReadToEndAsync();
-                Process.Start("xdotool", "search --sync --name \"Start the platform\" windowfocus --sync key " + key).WaitForExit(60000);
-                Assert.True(launcher.WaitForExit(60000));
+                // Pressed again each second until the launcher ends: a key sent while the dialog is
+                // still coming up can be lost.
+                for ( int tries = 0; ! launcher.WaitForExit(1000); tries++)
+                {
+                    Assert.True(tries < 60, "the launcher did not end");
+                    Process.Start("xdotool", "search --onlyvisible --name \"Start the platform\" windowfocus key " + key).WaitForExit();
+                }
                 Assert.Equal(0, launcher.ExitCode);
                 return output.Result;
             }
