@@ -1487,7 +1487,7 @@ namespace Launcher
 
                 try
                 {
-                    logStream.Write(DateTime.Now.ToString("MMM dd, yyyy HH:mm:ss.ff"));
+                    logStream.Write(DateTime.Now.ToString("MMM dd, yyyy HH:mm:ss.fff"));
                 }
                 catch
                 {

@@ -24,7 +24,7 @@ namespace Core.Launcher.Tests
 
             Assert.Empty(Core.Boot.BootLoader.Calls);
             String log = File.ReadAllText(Path.Combine(Harness.Workspace, "MetaData", "Log"));
-            Assert.Matches(new Regex(@"!SESSION -+\r?\n!ENTRY Core\.Launcher 4 0 \S+ \d\d, \d{4} \d\d:\d\d:\d\d\.\d\d\r?\n!MESSAGE Exception launching the Platform\r?\n!STACK\r?\n.*Core\.Boot\.BootLoader"), log);
+            Assert.Matches(new Regex(@"!SESSION -+\r?\n!ENTRY Core\.Launcher 4 0 \S+ \d\d, \d{4} \d\d:\d\d:\d\d\.\d{3}\r?\n!MESSAGE Exception launching the Platform\r?\n!STACK\r?\n.*Core\.Boot\.BootLoader"), log);
         }
 
         [Fact]
