@@ -281,9 +281,9 @@ namespace Launcher
                 // file URI ending in "/". The result is cached in rootLocation.
                 Uri codeLocation = new Uri(Assembly.GetExecutingAssembly().Location);
 
-                FileInfo launcherjFile = new FileInfo(codeLocation.LocalPath);
+                FileInfo launcherFile = new FileInfo(codeLocation.LocalPath);
 
-                String path = launcherjFile.DirectoryName;
+                String path = launcherFile.DirectoryName;
 
                 path = path.Replace(Path.DirectorySeparatorChar, '/');
                 if ( ! (path.EndsWith("/")))
@@ -613,17 +613,17 @@ namespace Launcher
 
             HandleSplash(path);
 
-            Type aRealBootLoaderType = GetBootLoader(path);
+            Type bootLoaderType = GetBootLoader(path);
 
             // The boot loader must have a static Run(String, Uri, String, String[], IExecutable).
             // GetMethod returns null if the signature differs.
-            MethodInfo method = aRealBootLoaderType.GetMethod("Run", new Type[] { typeof(String), typeof(Uri), typeof(String), typeof(String[]), typeof(Java.Lang.IExecutable) });
+            MethodInfo method = bootLoaderType.GetMethod("Run", new Type[] { typeof(String), typeof(Uri), typeof(String), typeof(String[]), typeof(Java.Lang.IExecutable) });
 
             Object result;
 
             try
             {
-                result = method.Invoke(aRealBootLoaderType, new Object[] { parameters.Application, null, null, args, endSplashHandler });
+                result = method.Invoke(bootLoaderType, new Object[] { parameters.Application, null, null, args, endSplashHandler });
             }
             catch ( TargetInvocationException e)
             {
@@ -1160,13 +1160,13 @@ namespace Launcher
             }
 
             // add the entries from user specified class path
-            String[] DEVCP = parameters.DevClassPath;
+            String[] devClassPath = parameters.DevClassPath;
 
-            List<Uri> list = new List<Uri>(DEVCP.Length);
+            List<Uri> list = new List<Uri>(devClassPath.Length);
 
-            for ( int i = 0; i < DEVCP.Length; i++)
+            for ( int i = 0; i < devClassPath.Length; i++)
             {
-                String entry = prefix + DEVCP[i];
+                String entry = prefix + devClassPath[i];
 
                 result = new Uri(entry);
 
