@@ -1523,7 +1523,7 @@ namespace Launcher
             }
             catch ( Exception e)
             {
-                logger.Error("RemoveLockFile", e);
+                logger.Error("OpenLogFile", e);
 
                 // Reset so the location is computed again on the next attempt, then rethrown for
                 // Log to handle.
