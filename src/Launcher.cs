@@ -1094,7 +1094,7 @@ namespace Launcher
 
             // Pick the candidate that has the highest version number
             String result = null;
-            Object maxVersion = null;
+            Object[] maxVersion = null;
 
             for ( int i = 0; i < candidates.Length; i++)
             {
@@ -1114,14 +1114,14 @@ namespace Launcher
 
                 // A folder with no underscore gets version 0.0.0 with an empty qualifier, so any
                 // versioned folder outranks it.
-                Object candidateVersion = GetVersionElements(fileVersion);
+                Object[] candidateVersion = GetVersionElements(fileVersion);
 
                 if ( maxVersion == null)
                 {
                     result = candidates[i].FullName;
                     maxVersion = candidateVersion;
                 }
-                else if ( CompareVersion((Object[]) maxVersion, (Object[]) candidateVersion) < 0)
+                else if ( CompareVersion(maxVersion, candidateVersion) < 0)
                 {
                     result = candidates[i].FullName;
                     maxVersion = candidateVersion;
