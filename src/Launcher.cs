@@ -194,8 +194,6 @@ namespace Launcher
 
         private Image GetImage(String path)
         {
-            Image image;
-
             Stream input;
 
             if ( path == null)
@@ -208,9 +206,7 @@ namespace Launcher
                 input = new FileStream(path, FileMode.Open);
             }
 
-            image = Image.FromStream(input);
-
-            return image;
+            return Image.FromStream(input);
         }
 
         private static bool AlreadyRunning
@@ -498,9 +494,7 @@ namespace Launcher
             }
 
             // A non-integer result, or a null one, counts as a normal exit.
-            int returnCode = (result is int) ? (int) result : 0;
-
-            return returnCode;
+            return (result is int) ? (int) result : 0;
         }
 
         private List<String> MakeCommandLine()
